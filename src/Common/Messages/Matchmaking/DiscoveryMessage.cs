@@ -70,7 +70,8 @@ namespace Systems.Online.Common.Messages.Matchmaking
             /// <summary>
             /// OverwriteList makes deserialization replace the contents rather than append. The
             /// setter copies the pairs into the existing dictionary, and duplicate keys keep the
-            /// last value.
+            /// last value; handed that dictionary itself, as the deserializer does once it has
+            /// filled it, the setter leaves it as it is.
             /// </summary>
             [ProtoMember(12, OverwriteList = true)]
             public IEnumerable<KeyValuePair<string, string>> KeyValues
@@ -83,7 +84,7 @@ namespace Systems.Online.Common.Messages.Matchmaking
                 {
                     // The dictionary is created in the constructor, so the copy only happens when
                     // it exists; a null value would throw inside the loop.
-                    if(mKeyValues != null)
+                    if(mKeyValues != null && value != mKeyValues)
                     {
                         mKeyValues.Clear();
 
