@@ -1,8 +1,12 @@
-// Stand-in for the game engine's core (Carbon.Core, its numerics and attributes): only the members
-// that Systems.Online calls, each doing its real work.
+// Stand-in for the game engine's core (Carbon.Core, its numerics, threading, profiler and
+// attributes): only the members that Systems.Online calls, each doing its real work but the
+// profiler, whose samples nothing here reads.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text;
+using System.Threading;
 
 namespace Carbon.Attributes
 {
@@ -106,6 +110,25 @@ namespace Carbon.Core
         }
     }
 
+    /// <summary>
+    /// A switch that the engine's console would set by category and name; here only code sets it.
+    /// </summary>
+    public class ConfigBoolVar
+    {
+        public bool Value { get; set; }
+
+        public ConfigBoolVar(string category, string name, string description)
+        {
+        }
+    }
+
+    public class RealTimeClock
+    {
+        private readonly Stopwatch mStopwatch = Stopwatch.StartNew();
+
+        public double ElapsedMilliseconds { get { return mStopwatch.Elapsed.TotalMilliseconds; } }
+    }
+
     public static class ReflectionTypeHelpers
     {
         public static class GetType<T>
@@ -119,6 +142,139 @@ namespace Carbon.Core
         public static int HammingWeight(ulong value)
         {
             return System.Numerics.BitOperations.PopCount(value);
+        }
+    }
+}
+
+namespace Carbon.Core.Threading
+{
+    /// <summary>
+    /// Runs an action every period on a worker thread, from StartTask until TerminateTask.
+    /// </summary>
+    public class TimedTaskSchedule
+    {
+        private readonly Action mAction;
+        private readonly int mPeriodMS;
+        private Thread mThread;
+        private CancellationTokenSource mCancellation;
+
+        public string Name { get; }
+
+        public event Action<Exception> UnhandledException;
+
+        public TimedTaskSchedule(Action action, string name, int periodMS)
+        {
+            mAction = action;
+            Name = name;
+            mPeriodMS = periodMS;
+        }
+
+        internal void Start()
+        {
+            var cancellation = mCancellation = new CancellationTokenSource();
+            mThread = new Thread(() => Run(cancellation.Token)) { Name = Name, IsBackground = true };
+            mThread.Start();
+        }
+
+        internal void Terminate()
+        {
+            mCancellation.Cancel();
+            mThread.Join();
+        }
+
+        private void Run(CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    mAction();
+                }
+                catch (Exception exception)
+                {
+                    UnhandledException?.Invoke(exception);
+                }
+                token.WaitHandle.WaitOne(mPeriodMS);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Holds tasks and runs at most the given number of them at once, each on its own worker.
+    /// </summary>
+    public class TaskCollection
+    {
+        private readonly int mWorkers;
+        private readonly List<TimedTaskSchedule> mTasks = new List<TimedTaskSchedule>();
+        private readonly List<TimedTaskSchedule> mRunning = new List<TimedTaskSchedule>();
+
+        public TaskCollection(int workers)
+        {
+            mWorkers = workers;
+        }
+
+        public void AddToCollection(TimedTaskSchedule task)
+        {
+            mTasks.Add(task);
+        }
+
+        public void StartTask(TimedTaskSchedule task)
+        {
+            if (mRunning.Count >= mWorkers)
+            {
+                throw new InvalidOperationException("No free worker for " + task.Name);
+            }
+            mRunning.Add(task);
+            task.Start();
+        }
+
+        public void TerminateTask(TimedTaskSchedule task)
+        {
+            if (mRunning.Remove(task))
+            {
+                task.Terminate();
+            }
+        }
+
+        public void Clear()
+        {
+            foreach (var task in mRunning.ToArray())
+            {
+                TerminateTask(task);
+            }
+            mTasks.Clear();
+        }
+    }
+}
+
+namespace Carbon.Core.Utility.Profiler
+{
+    /// <summary>
+    /// Profiler stand-in: samples open and close, and nothing is recorded.
+    /// </summary>
+    public class ScopeBasedProfiler<TCategory>
+    {
+        public enum ProfilerViewType
+        {
+            kInlined
+        }
+
+        private sealed class Sample : IDisposable
+        {
+            public void Dispose()
+            {
+            }
+        }
+
+        private static readonly Sample sSample = new Sample();
+
+        public ScopeBasedProfiler(RealTimeClock clock, ProfilerViewType viewType, string name)
+        {
+        }
+
+        public IDisposable StartSample(TCategory category, string name)
+        {
+            return sSample;
         }
     }
 }
