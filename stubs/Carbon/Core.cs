@@ -1,6 +1,6 @@
-// Stand-in for the game engine's core (Carbon.Core, its numerics, threading, profiler and
-// attributes): only the members that Systems.Online calls, each doing its real work but the
-// profiler, whose samples nothing here reads.
+// Stand-in for the game engine's core (Carbon.Core, its numerics, collections, events, threading,
+// profiler and attributes): only the members that Systems.Online calls, each doing its real work
+// but the profiler and the event system, whose samples and events nothing here reads or posts.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -142,6 +142,37 @@ namespace Carbon.Core
         public static int HammingWeight(ulong value)
         {
             return System.Numerics.BitOperations.PopCount(value);
+        }
+    }
+}
+
+namespace Carbon.Core.Collections
+{
+    public class Collection<T> : List<T>
+    {
+        public Collection()
+        {
+        }
+
+        public Collection(IEnumerable<T> items) : base(items)
+        {
+        }
+    }
+}
+
+namespace Carbon.Core.Events
+{
+    public interface IAsynchronousEventSystem
+    {
+    }
+
+    /// <summary>
+    /// Event system stand-in: nothing here posts events to it.
+    /// </summary>
+    public class AsynchronousEventSystem : IAsynchronousEventSystem
+    {
+        public AsynchronousEventSystem(int eventTypeCapacity, int queueCapacity, int poolCapacity)
+        {
         }
     }
 }
