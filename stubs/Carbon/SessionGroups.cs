@@ -62,7 +62,8 @@ namespace Carbon.Network
         {
             lock (mMembers)
             {
-                // The host is not in the list, so the limit leaves one place for it.
+                // Only the host's proxy has a limit, and the host is not in its own list, so the
+                // limit leaves one place for it.
                 if (mMembers.Contains(player) || (mMemberLimit > 0 && mMembers.Count + 1 >= mMemberLimit))
                 {
                     return false;
