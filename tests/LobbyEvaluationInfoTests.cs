@@ -48,7 +48,7 @@ namespace Systems.Online.Tests
 
             Assert.Equal(EvaluationResult.NotInRequiredOpponentStates, Check());
             lobby.AutomatchState = AutomatchState.searching;
-            Assert.Equal(EvaluationResult.NotEnoughFreeSlotsOnAlliedTeam, Check());
+            Assert.Equal(EvaluationResult.NotEnoughFreeTeamSlots, Check());
             lobby.NumEmptyTeams = 1;
             Assert.Equal(EvaluationResult.OK, Check());
             Assert.Equal(EvaluationResult.GeneralError, IsLobbyValid(candidate, (LobbyEvaluationState)2, 1, OurLobby(), 4));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.Loader;
 using System.Threading;
 using Carbon.Network;
 using Systems.Online.Network;
@@ -55,6 +56,22 @@ namespace Systems.Online.Tests
             Assert.Contains(LocalID(second), firstPinged);
             Assert.Contains(LocalID(first), secondPinged);
             Assert.DoesNotContain(LocalID(first), firstPinged);
+        }
+
+        [Fact]
+        public void ClientsStartedTogetherGetDifferentIDs()
+        {
+            // Each load context has its own copy of the ID generator, as a second client process would.
+            ulong NewIDInAnotherClient()
+            {
+                var context = new AssemblyLoadContext(null, true);
+                var generator = context.LoadFromAssemblyPath(typeof(NetworkService).Assembly.Location).GetType("Systems.Online.Common.Utility.LocalPlayerIDGenerator");
+                var id = (NetworkPlayerID)generator.GetMethod("NewID").Invoke(null, null);
+                context.Unload();
+                return id.ID;
+            }
+
+            Assert.NotEqual(NewIDInAnotherClient(), NewIDInAnotherClient());
         }
 
         [Fact]

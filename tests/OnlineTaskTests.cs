@@ -56,6 +56,23 @@ namespace Systems.Online.Tests
         }
 
         [Fact]
+        public void TerminateBeforeTheAsyncStepSkipsTheWork()
+        {
+            var launcher = new StepLauncher();
+            var ran = false;
+            var task = new OnlineTask<int> { AsyncLauncher = launcher, ExecuteFunc = t => { ran = true; return 1; } };
+
+            Assert.True(task.Execute());
+            task.Terminate();
+            while (launcher.Steps.MoveNext())
+            {
+            }
+
+            Assert.False(ran);
+            Assert.Equal(RequestStatus.Cancelled, task.Status);
+        }
+
+        [Fact]
         public void TerminateCancelsAndRaisesOnlyOnChange()
         {
             var task = new OnlineTask<int>();

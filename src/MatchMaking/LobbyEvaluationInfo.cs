@@ -150,7 +150,7 @@ namespace Systems.Online.MatchMaking
                 //check for empty team
                 if (newLobbyInfo.Lobby.NumEmptyTeams < ourLobby.NumTeamsOccupied)
                 {
-                    return EvaluationResult.NotEnoughFreeSlotsOnAlliedTeam;
+                    return EvaluationResult.NotEnoughFreeTeamSlots;
                 }
             }
             else

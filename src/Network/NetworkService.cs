@@ -45,7 +45,8 @@ namespace Systems.Online.Network
 
         /// <summary>
         /// Read on every call, so the config value can be toggled while running; Update and
-        /// UpdateThread each step the network only in their own mode.
+        /// UpdateThread each step the network only in their own mode, and Update steps it
+        /// whenever no ticker was started.
         /// </summary>
         virtual protected bool IsThreaded { get { return sNetworkServiceThreaded.Value; } }
 
@@ -83,15 +84,16 @@ namespace Systems.Online.Network
 
         public virtual void Shutdown()
         {
-            // If the threaded flag has changed since Initialize, this check can disagree with
-            // whether the ticker was actually created.
-            if (IsThreaded)
+            // The ticker exists only if the service was threaded at Initialize, whatever the flag
+            // says now.
+            if (mNetworkTaskManager != null)
             {
                 mNetworkTaskManager.TerminateTask(mNetworkTicker);
                 mNetworkTaskManager.Clear();
             }
             mNetworkProfiler = null;
             ConnectionManager.Shutdown();
+            SessionConnectionManager.Shutdown();
             TransportLayer.Shutdown();
 
 
@@ -101,7 +103,7 @@ namespace Systems.Online.Network
 
         public void Update()
         {
-            if (!IsThreaded)
+            if (!IsThreaded || mNetworkTicker == null)
             {
                 UpdateNetwork();
             }

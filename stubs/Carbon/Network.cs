@@ -92,6 +92,7 @@ namespace Carbon.Network
     {
         void Initialize(RealTimeClock clock, NetworkMessageFactory messageFactory, TransportLayerBase transportLayer);
         void Update();
+        void Shutdown();
     }
 
     public interface INetworkService

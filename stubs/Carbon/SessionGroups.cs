@@ -181,6 +181,17 @@ namespace Carbon.Network
             }
         }
 
+        /// <summary>
+        /// Leaves every group that is still open.
+        /// </summary>
+        public void Shutdown()
+        {
+            foreach (var proxy in mGroups.Values)
+            {
+                LeaveGroup(proxy);
+            }
+        }
+
         public void Update()
         {
             foreach (var (sender, packet) in mTransportLayer.Received)

@@ -115,8 +115,12 @@ namespace Systems.Online.Common.Tasks
         protected virtual IEnumerator AsyncFunc()
         {
             // This yields one step before running, so the work never starts in the same tick it
-            // was launched.
+            // was launched, and a task terminated in the meantime stays cancelled.
             yield return null;
+            if (mTaskState == Carbon.Online.RequestStatus.Cancelled)
+            {
+                yield break;
+            }
             if (ExecuteFunc != null)
             {
                 mTaskResult = ExecuteFunc(this);

@@ -13,10 +13,10 @@ namespace Systems.Online.Common.Utility
 	internal static class LocalPlayerIDGenerator
 	{
 		/// <summary>
-		/// The seed is only the current second, 0 to 59, so instances started in the same second
-		/// share a random sequence.
+		/// The runtime seeds this differently in each process, so instances started in the same
+		/// second do not share a random sequence.
 		/// </summary>
-		private static readonly Random sRandom = new Random(DateTime.UtcNow.Second);
+		private static readonly Random sRandom = new Random();
 		private static readonly DateTime kEpochStart = new DateTime(2018, 1, 1, 0, 0, 0);
 
 		public static NetworkPlayerID NewID()
