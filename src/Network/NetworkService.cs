@@ -57,7 +57,7 @@ namespace Systems.Online.Network
             TransportLayer = transportLayer;
 
             var clock = new RealTimeClock();
-            mNetworkProfiler = new ScopeBasedProfiler<NetworkProfilerCategories>(clock, ScopeBasedProfiler<NetworkService.NetworkProfilerCategories>.ProfilerViewType.kInlined, "Network (Legacy)");
+            mNetworkProfiler = new ScopeBasedProfiler<NetworkProfilerCategories>(clock, ScopeBasedProfiler<NetworkProfilerCategories>.ProfilerViewType.kInlined, "Network (Legacy)");
 
             NetworkMessageFactory = new NetworkMessageFactory();
             CarbonSimNetworkMessageRegistrar.Register(NetworkMessageFactory);
@@ -120,32 +120,32 @@ namespace Systems.Online.Network
 
         protected virtual void UpdateNetwork()
         {
-            using (var unusued = mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "UpdateNetwork"))
+            using (mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "UpdateNetwork"))
             {
 
                 // Transport updates first, so received data is available to the connection
                 // managers within the same tick.
-                using (var unused = mNetworkProfiler.StartSample(NetworkProfilerCategories.TransportUpdate, "Transport"))
+                using (mNetworkProfiler.StartSample(NetworkProfilerCategories.TransportUpdate, "Transport"))
                 {
                     TransportLayer.Update();
                 }
 
-                using (var unused = mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "ConnectionManager"))
+                using (mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "ConnectionManager"))
                 {
                     ConnectionManager.Update();
                 }
 
 
-                using (var unused = mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "SessionConnectionManager"))
+                using (mNetworkProfiler.StartSample(NetworkProfilerCategories.Update, "SessionConnectionManager"))
                 {
                     SessionConnectionManager.Update();
                 }
             }
         }
 
-        private void OnNetworkException(Exception obj)
+        private void OnNetworkException(Exception exception)
         {
-            Log.Exception(Log.Channel.kNetwork, obj);
+            Log.Exception(Log.Channel.kNetwork, exception);
         }
     }
 }
