@@ -116,11 +116,9 @@ namespace Systems.Online.Common.Utility
                 }
             }
             
-            var minCap = mMinELO;
-
-            if (newELO < minCap)
+            if (newELO < mMinELO)
             {
-                newELO = minCap;
+                newELO = mMinELO;
             }
             
             return newELO;
