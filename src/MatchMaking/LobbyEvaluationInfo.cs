@@ -311,19 +311,19 @@ namespace Systems.Online.MatchMaking
         private static int GetAverageOpponentMMR(AutomatchTeamInfo[] lobbyTeamInfo, int localTeamID)
         {
             var numTeams = 0;
-            var ourMMR = 0;
+            var totalMMR = 0;
             foreach (var teamInfo in lobbyTeamInfo)
             {
                 if (teamInfo.TeamID != localTeamID && teamInfo.MMR != -1)
                 {
                     numTeams++;
-                    ourMMR += teamInfo.MMR;
+                    totalMMR += teamInfo.MMR;
                 }
             }
 
             if (numTeams > 0)
             {
-                return ourMMR / numTeams;
+                return totalMMR / numTeams;
             }
 
             return 0;
