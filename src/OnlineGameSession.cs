@@ -72,7 +72,7 @@ namespace Systems.Online
         {
             // This uint.MaxValue check is to maintain backwards compatibility with the patch method since this Online Session class is shared by both the game and QAT projects.
             GroupID = (LocalPlayerID.ID == uint.MaxValue)
-                ? (ulong)uint.MaxValue
+                ? uint.MaxValue
                 : LocalPlayerID.ID + 1;
 
             return base.CreateGroup(memberLimit);
@@ -326,7 +326,7 @@ namespace Systems.Online
             if (mLobbyData == null)
                 return;
 
-            var allyList = mLobbyData.GetAlliesByPlayerID(LocalPlayerID, out int localPlayerTeamID);
+            mLobbyData.GetAlliesByPlayerID(LocalPlayerID, out int localPlayerTeamID);
             // The UI is only told about the local player's own team.
             if (surrenderTeamID.Equals(localPlayerTeamID))
             {
